@@ -33,6 +33,12 @@ namespace CalleLin
         public const string MellatPosType = "3";
         public const string IranKishPosType = "4";
 
+        public Form1()
+        {
+            InitializeComponent();
+            StartProcess();
+        }
+
         /// <summary>
         /// Each call builds, starts and wires up a separate connection, with its own token variable
         /// and its own handlers.
