@@ -72,6 +72,8 @@ public class PdfPrinterTests
             try
             {
                 PdfPrinter.connectionHub.StartAsync().Wait();
+                // A job printed with the default null name has no id and is not reported.
+                Assert.True(new PdfPrinter().PrintPdfFromBytes(ThreePagePdf()).Success);
                 Assert.True(new PdfPrinter().PrintPdfFromBytes(ThreePagePdf(), null, "42").Success);
                 Assert.Equal("GetPrintResultInfo -42", hub.WaitFor(20, "GetPrintResultInfo "));
                 Assert.Equal("GetPrintResultInfo 42", hub.WaitFor(20, "GetPrintResultInfo "));

@@ -107,7 +107,10 @@ public class PdfPrinter
                         {
                             e.HasMorePages = false;
                             // Rethrowing ends the job and lets Print() throw into the outer catch,
-                            // which reports the failure.
+                            // which reports the failure; the end of the job then reports the
+                            // negated id to the hub, as a cancelled job does.
+                            printDocument.EndPrint -= PrintDocument_EndPrint;
+                            printDocument.EndPrint += PrintDocument_BeginPrint;
                             throw;
                         }
                     };
@@ -136,29 +139,29 @@ public class PdfPrinter
     }
     private async void PrintDocument_BeginPrint(object sender, PrintEventArgs e)
     {
-        if (connectionHub == null) return;
-        // DocumentName must be the job id as digits, since long.Parse throws otherwise. With
-        // docname "42", this sends -42 when printing starts.
-        await connectionHub.InvokeAsync("GetPrintResultInfo", long.Parse("-"+(sender as PrintDocument).DocumentName));
+        // DocumentName must be the job id as digits, and a job without one, such as the default
+        // null name, is not reported. With docname "42", this sends -42 when printing starts.
+        if (connectionHub == null || !long.TryParse((sender as PrintDocument).DocumentName, out var id)) return;
+        await connectionHub.InvokeAsync("GetPrintResultInfo", -id);
         
     }
     private async void PrintDocument_EndPrint(object sender, PrintEventArgs e)
     {
         
-        if (connectionHub == null) return;
+        if (connectionHub == null || !long.TryParse((sender as PrintDocument).DocumentName, out var id)) return;
         // A cancelled job reports the negated id again (-42), and a completed job reports the
         // positive id (42).
         if (e.PrintAction != PrintAction.PrintToFile && e.Cancel)
         {
             
-           await connectionHub.InvokeAsync("GetPrintResultInfo", long.Parse("-"+(sender as PrintDocument).DocumentName));
+           await connectionHub.InvokeAsync("GetPrintResultInfo", -id);
             
         }
         else
         {
            
             
-           await connectionHub.InvokeAsync("GetPrintResultInfo", long.Parse((sender as PrintDocument).DocumentName));
+           await connectionHub.InvokeAsync("GetPrintResultInfo", id);
             
         }
     }
