@@ -1,6 +1,6 @@
 /*
  * Stand-in for the Ghostscript.NET package, which is not served here: only the members that
- * PdfPrint.cs calls, handing the work on to Debian's Ghostscript (the gs program) instead of its
+ * PdfPrinter.cs calls, handing the work on to Debian's Ghostscript (the gs program) instead of its
  * library. The PDF is kept in a temporary file, gs counts its pages and renders each asked page
  * to a PNG at the asked dpi.
  */
