@@ -45,7 +45,7 @@ namespace CalleLin
         /// </summary>
         public async void StartProcess()
         {
-            var connectionHub = new Microsoft.AspNetCore.SignalR.Client.HubConnectionBuilder();
+            var hubConnectionBuilder = new HubConnectionBuilder();
 
             // Captured by both handlers: written when the token message arrives, and read at each
             // reply, so a result always goes out with the most recently fetched token.
@@ -61,10 +61,10 @@ namespace CalleLin
             string connectionHubMethodToken =
                 ConfigurationManager.AppSettings["ConnectionHubMethodToken"].ToString();
 
-            connectionHub.WithUrl(connectionUrl);
+            hubConnectionBuilder.WithUrl(connectionUrl);
 
 
-            hubConnection = connectionHub.Build();
+            hubConnection = hubConnectionBuilder.Build();
 
 
             {

@@ -45,10 +45,10 @@ public class PdfPrinter
                 return result;
             }
             
-            using (var resultPdf = new GhostscriptRasterizer())
+            using (var rasterizer = new GhostscriptRasterizer())
             {
                 var info = GhostscriptVersionInfo.GetLastInstalledVersion(GhostscriptLicense.GPL, default(GhostscriptLicense));
-                resultPdf.Open(pdfStream, info, false);
+                rasterizer.Open(pdfStream, info, false);
                 
                 using (var printDocument = new PrintDocument())
                 {
@@ -58,7 +58,7 @@ public class PdfPrinter
                     printDocument.PrintController = new StandardPrintController();
                     printDocument.DocumentName = docname;
                     
-                    var totalPages = resultPdf.PageCount;
+                    var totalPages = rasterizer.PageCount;
                     var currentPage = 0;
                     
                     printDocument.PrintPage += (sender, e) =>
@@ -74,7 +74,7 @@ public class PdfPrinter
                         try
                         {
                             // Get the page as an image
-                            using (var image = resultPdf.GetPage(300, currentPage + 1))
+                            using (var image = rasterizer.GetPage(300, currentPage + 1))
                             {
                                 // PageBounds is the whole sheet, so centring ignores the printer's
                                 // hard margins.
