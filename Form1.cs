@@ -67,12 +67,9 @@ namespace CalleLin
             hubConnection = hubConnectionBuilder.Build();
 
 
-            {
-                // Awaited, so the handlers below are only registered once the connection has
-                // started.
-                await hubConnection.StartAsync();
-
-            }
+            // Awaited, so the handlers below are only registered once the connection has
+            // started.
+            await hubConnection.StartAsync();
 
 
 
